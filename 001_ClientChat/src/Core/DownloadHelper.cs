@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Net;
+
+namespace ClientChat.Core
+{
+    public class DownloadHelper
+    {
+        public string[] GetTextContent(string pRemoteFilePath, string proxyAddress = "", string proxyUsId = "", string proxyPwd = "")
+        {
+            string[] result = null;
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(pRemoteFilePath);
+               
+                if (!string.IsNullOrEmpty(proxyAddress) && !string.IsNullOrEmpty(proxyPwd) && !string.IsNullOrEmpty(proxyUsId))
+                {
+                    WebProxy proxy=new WebProxy();
+                    proxy.Address=new Uri(proxyAddress);
+                    proxy.Credentials=new NetworkCredential(proxyUsId, proxyPwd);
+                    request.Proxy =proxy;
+                }
+                using (WebResponse response = request.GetResponse())
+                {
+                    using (Stream sr = response.GetResponseStream())
+                    {
+                        result = new StreamReader(sr).ReadToEnd().Replace(Environment.NewLine, "|").Split('|');
+                        response.Close();
+                        request.Abort();
+                    }
+                }
+                return result;
+            }
+            catch (Exception ex)
+            {
+                CommonFunctions.WriteLog(ex,nameof(this.GetTextContent));
+            }
+            return result;
+        }
+        public void Download(string pRemoteFilePath, string pLocalFile, string proxyAddress = "", string proxyUsId = "", string proxyPwd = "")
+        {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(pRemoteFilePath);
+                
+                if (!string.IsNullOrEmpty(proxyAddress) && !string.IsNullOrEmpty(proxyPwd) && !string.IsNullOrEmpty(proxyUsId))
+                {
+                    WebProxy proxy=new WebProxy();
+                    proxy.Address=new Uri(proxyAddress);
+                    proxy.Credentials=new NetworkCredential(proxyUsId, proxyPwd);
+                    request.Proxy =proxy;
+                }
+                using (WebResponse response = request.GetResponse())
+                {
+                    using (Stream stream = response.GetResponseStream())
+                    {
+                        var contentLength = response.ContentLength;
+                        long bytesTotal = 0, totalBytesRead = 0;
+
+                        using (FileStream fs = new FileStream(pLocalFile, FileMode.Create))
+                        {
+                            byte[] buffer = new byte[4096];
+                            int count = buffer.Length;
+                            while ((bytesTotal = stream.Read(buffer, 0, count)) > 0)
+                            {
+                                totalBytesRead += bytesTotal;                              
+                                fs.Write(buffer, 0, (int)bytesTotal);
+                            }
+                        }
+                        response.Close();
+                        request.Abort();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                CommonFunctions.WriteLog(ex,nameof(this.Download));
+            }
+        }
+    }
+}
