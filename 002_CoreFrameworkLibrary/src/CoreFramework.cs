@@ -16,7 +16,7 @@ namespace CoreFrameworkLibrary
                 {
                     if (_logger == null)
                     {
-                        _logger = new FileLogger(null, FrameworkUtils.ApplicationLogPath + DateTime.Now.ToString("ddMMyyyy-hhmmss") + ".txt");
+                        _logger = new FileLogger(null, FrameworkUtils.ApplicationLogPath + DateTime.Now.ToString("ddMMyyyy-HHmmss") + ".txt");
                     }
                     return _logger;
                 }

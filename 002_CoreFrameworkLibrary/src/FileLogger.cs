@@ -48,9 +48,7 @@ namespace CoreFrameworkLibrary
             {
                 Monitor.Enter(lockthis, ref gotLock);
 
-                // "hh" is a 12-hour clock with no AM/PM marker, so 01:00 and 13:00 both appear as
-                // 01:00:00.
-                swriter.WriteLine(DateTime.Now.ToString("hh:mm:ss") + " : " + Text);
+                swriter.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " : " + Text);
                 // Observers run while the lock is held. An exception from one reaches the caller
                 // after the line is already written.
                 NotifyObservers(Text);

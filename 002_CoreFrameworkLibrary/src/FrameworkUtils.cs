@@ -29,7 +29,7 @@ namespace CoreFrameworkLibrary
             {
                 if (_logpath.Length == 0)
                 {
-                    string _path = Path.Combine(IncludeTrailingPathDelimeter(ApplicationPath) + "Log\\", Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location), IncludeTrailingPathDelimeter(DateTime.Today.ToString("ddMMyyyy")));
+                    string _path = Path.Combine(IncludeTrailingPathDelimeter(ApplicationPath) + "Log", Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location), IncludeTrailingPathDelimeter(DateTime.Today.ToString("ddMMyyyy")));
                     if (!Directory.Exists(_path))
                     {
                         Directory.CreateDirectory(_path);
@@ -51,7 +51,7 @@ namespace CoreFrameworkLibrary
         {
             get
             {
-                string _path = Path.Combine(IncludeTrailingPathDelimeter(ApplicationPath) + "Config\\", IncludeTrailingPathDelimeter(Assembly.GetCallingAssembly().FullName.Split(',')[0]));
+                string _path = Path.Combine(IncludeTrailingPathDelimeter(ApplicationPath) + "Config", IncludeTrailingPathDelimeter(Assembly.GetCallingAssembly().FullName.Split(',')[0]));
                 if (!Directory.Exists(_path))
                 {
                     Directory.CreateDirectory(_path);

@@ -25,10 +25,10 @@ namespace CoreFrameworkLibrary
             }
             else
             {
-                // The path must contain a backslash. With none, LastIndexOf gives -1 and Substring
-                // throws. For "C:\App\cfg.xml" the folder "C:\App" is created.
-                if (!Directory.Exists(FileName.Substring(0, FileName.LastIndexOf('\\') )))
-                    Directory.CreateDirectory(FileName.Substring(0, FileName.LastIndexOf('\\')));
+                // The file's folder is created when missing; a bare file name lies in the current
+                // folder.
+                if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(FileName))))
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FileName)));
                 F = new FileStream(FileName, FileMode.Create);
                 // Seeds a file with a single root element so Load succeeds. Encoding.Default is
                 // the system ANSI code page.

@@ -54,7 +54,8 @@ namespace ClientChat.Core
         {
             var userSetting = Microsoft.VisualBasic.Interaction.GetAllSettings("AkAlertBox", "AkSettings");
 
-            for (int i = 0; i < userSetting.Length / 2; i++)
+            // GetAllSettings gives null where the old settings do not exist.
+            for (int i = 0; userSetting != null && i < userSetting.Length / 2; i++)
             {
                 var name = userSetting[i, 0].Trim();
                 switch (name.ToUpper())
@@ -186,18 +187,16 @@ namespace ClientChat.Core
                     {
                         if (result[0].Split('=')[1].Trim() == "Y" && result[1].Split('=')[1].Trim() != DownloadVersion)
                         {
-                            var currentPath = System.Reflection.Assembly.GetEntryAssembly().Location.Substring(0,
-                                              System.Reflection.Assembly.GetEntryAssembly().Location.LastIndexOf(@"\") +
-                                              1);
+                            var currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 
-                            var downloadPath = $@"{currentPath}download\";
-                            var backupPath = $@"{currentPath}backup\";
+                            var downloadPath = Path.Combine(currentPath, "download");
+                            var backupPath = Path.Combine(currentPath, "backup");
                             if (Directory.Exists(backupPath))
                                 Directory.Delete(backupPath, true);
                             Directory.CreateDirectory(backupPath);
                             Directory.CreateDirectory(downloadPath);
 
-                            var updatePath = $@"{downloadPath}Update.zip";
+                            var updatePath = Path.Combine(downloadPath, "Update.zip");
                             downloadHelper.Download(remoteFilePath.Substring(0,remoteFilePath.LastIndexOf(@"/")+1)+result[2].Split('=')[1].Trim(), updatePath);
                             if (File.Exists(updatePath))
                             {
@@ -213,11 +212,11 @@ namespace ClientChat.Core
                                 if (!file.EndsWith(".zip"))
                                 {
                                     isClosingToInstall = true;
-                                    var fileName = file.Substring(file.LastIndexOf(@"\") + 1);
-                                    var applicationFile = $@"{currentPath}{fileName}";
+                                    var fileName = Path.GetFileName(file);
+                                    var applicationFile = Path.Combine(currentPath, fileName);
                                     if(File.Exists(applicationFile))
-                                        File.Move(applicationFile, $@"{backupPath}{fileName}");
-                                    File.Move($@"{downloadPath}{fileName}", applicationFile);
+                                        File.Move(applicationFile, Path.Combine(backupPath, fileName));
+                                    File.Move(Path.Combine(downloadPath, fileName), applicationFile);
                                 }
                             }
 

@@ -23,6 +23,7 @@ namespace CoreFrameworkLibrary.Networking
 
         public bool UnJoinMulticast(IPAddress Address)
         {
+            f_mcastSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(Address, IPAddress.Any));
             return true;
         }
         public MCastSocket(){ }
@@ -75,7 +76,7 @@ namespace CoreFrameworkLibrary.Networking
         public int Send(byte[] Buffer, int Length)
         {
             if (f_MCastEndPoint == null) throw new ArgumentException("Join multicast before sending.");
-            return f_mcastSocket.SendTo(Buffer, f_MCastEndPoint);
+            return f_mcastSocket.SendTo(Buffer, 0, Length, SocketFlags.None, f_MCastEndPoint);
         }
 
         public bool MulticastLoopback

@@ -56,7 +56,7 @@ namespace CoreFrameworkLibrary.Networking
             }
         }
 
-        public TcpClientEndPoint(ICoreClass Owner = null):base(null)
+        public TcpClientEndPoint(ICoreClass Owner = null):base(Owner)
         {
             UseDedicatedThreadForReading = false;
         }
