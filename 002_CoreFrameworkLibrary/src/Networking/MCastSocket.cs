@@ -24,6 +24,7 @@ namespace CoreFrameworkLibrary.Networking
         public bool UnJoinMulticast(IPAddress Address)
         {
             f_mcastSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(Address, IPAddress.Any));
+            f_MCastEndPoint = null;
             return true;
         }
         public MCastSocket(){ }
