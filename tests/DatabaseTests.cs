@@ -22,7 +22,7 @@ namespace Tests
             TestSupport.Init();
             string Users = Path.Combine(TestSupport.NewFolder(), "users.txt");
             File.WriteAllText(Users, "tester Pa55word chatdb\n");
-            Server = TestSupport.StartStandIn(Path.Combine("sqlserver", "sql_server.py"), Port, "\"" + Users + "\" " + Port + " 1521");
+            Server = TestSupport.StartPython(TestSupport.Stub("sqlserver", "sql_server.py") + " \"" + Users + "\" " + Port + " 1521", Port);
         }
 
         public DBConnectionManager Manager(RDBMSType Type, string Password = "Pa55word")

@@ -38,14 +38,12 @@ namespace Tests
             return Port;
         }
 
-        public static string RepoRoot
+        /// <summary>The quoted path of a file under stubs/.</summary>
+        public static string Stub(params string[] Parts)
         {
-            get
-            {
-                string Dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!Directory.Exists(Path.Combine(Dir, "stubs"))) Dir = Path.GetDirectoryName(Dir);
-                return Dir;
-            }
+            string Dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(Dir, "stubs"))) Dir = Path.GetDirectoryName(Dir);
+            return "\"" + Path.Combine(Dir, "stubs", Path.Combine(Parts)) + "\"";
         }
 
         public static bool WaitFor(Func<bool> Condition, int Milliseconds = 10000)
@@ -59,10 +57,10 @@ namespace Tests
             return true;
         }
 
-        /// <summary>Starts a Python stand-in and waits until it accepts connections on Port.</summary>
-        public static Process StartStandIn(string Script, int Port, string Arguments)
+        /// <summary>Runs python3 with Arguments and waits until it accepts connections on Port.</summary>
+        public static Process StartPython(string Arguments, int Port)
         {
-            Process P = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(RepoRoot, "stubs", Script) + "\" " + Arguments)
+            Process P = Process.Start(new ProcessStartInfo("python3", Arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -74,7 +72,7 @@ namespace Tests
                 try { using (TcpClient C = new TcpClient("127.0.0.1", Port)) return true; }
                 catch (SocketException) { return false; }
             });
-            if (!Up) throw new InvalidOperationException(Script + " did not start");
+            if (!Up) throw new InvalidOperationException("python3 " + Arguments + " did not start");
             return P;
         }
     }
