@@ -150,6 +150,9 @@ namespace CoreFrameworkLibrary.Networking
                 }
                 else if (!value)
                 {
+                    // Cleared first, so the accept that closing the listener completes is not
+                    // started again on the closed socket.
+                    f_active = false;
                     FinalizeServer();
                 }
                 f_active = value;
