@@ -72,9 +72,9 @@ namespace CoreFrameworkLibrary.Networking
                 {
                     try
                     {
-                        // stop the previous listener
-                        listener.Stop();
+                        // stop the previous listener, its accept thread first, as in Active
                         listenerThread.Abort();
+                        listener.Stop();
                     }
                     catch (Exception e)
                     {
@@ -175,10 +175,11 @@ namespace CoreFrameworkLibrary.Networking
                 {
                     try
                     {
-                        listener.Stop();
-                        // The listener is stopped first so the blocking accept call returns; then
-                        // the thread is aborted and every client is stopped and removed.
+                        // The thread is aborted while it waits in the accept call, before the
+                        // listener is stopped, since a stopped listener makes the loop throw
+                        // without pause, and Mono can fail to abort a thread while it throws.
                         listenerThread.Abort();
+                        listener.Stop();
                         _active = false;
 
                         // for all the connected clients, stop the read thread and dispose the client
