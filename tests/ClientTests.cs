@@ -47,7 +47,7 @@ namespace Tests
             Process Program = Start(Path.Combine(Folder, "ClientChat.exe"), "", Home);
             try
             {
-                Assert.True(TestSupport.WaitFor(() => File.Exists(Settings) && File.ReadAllText(Settings).Contains("PortVSAT"), 30000));
+                Assert.True(TestSupport.WaitFor(() => File.Exists(Settings) && File.ReadAllText(Settings).Contains("</PortVSAT>\n  </Network>\n</Config>"), 30000));
             }
             finally
             {

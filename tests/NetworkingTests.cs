@@ -79,7 +79,7 @@ namespace Tests
             Assert.Single(Server.ConnectedClients);
 
             Server.Active = false;
-            Assert.True(TestSupport.WaitFor(() => ServerEvents.Contains("disconnect")));
+            Assert.True(TestSupport.WaitFor(() => { lock (ServerEvents) return ServerEvents.Contains("disconnect"); }));
             Assert.Equal(new[] { "connect", "hello", "world", "split packet", "disconnect" }, ServerEvents);
             Assert.Empty(Server.ConnectedClients);
             Client.Active = false;
@@ -104,9 +104,9 @@ namespace Tests
                 Assert.NotNull(Server[1].Sequencer);
                 byte[] Data = Packet("one").Concat(Packet("two")).ToArray();
                 First.GetStream().Write(Data, 0, Data.Length);
-                Assert.True(TestSupport.WaitFor(() => Events.Contains("two")));
+                Assert.True(TestSupport.WaitFor(() => { lock (Events) return Events.Contains("two"); }));
             }
-            Assert.True(TestSupport.WaitFor(() => Events.Count(e => e == "disconnect") == 2));
+            Assert.True(TestSupport.WaitFor(() => { lock (Events) return Events.Count(e => e == "disconnect") == 2; }));
             Assert.Equal(new[] { "connect", "connect", "one", "two" }, Events.Take(4));
             Server.Active = false;
             Assert.False(Server.Active);
