@@ -13,6 +13,8 @@ using Xunit;
 
 namespace Tests
 {
+    // A modal dialog disables the other windows, so the classes that open windows never run at once.
+    [Collection("Windows")]
     public class ClientTests
     {
         public ClientTests() { TestSupport.Init(); }

@@ -52,6 +52,8 @@ namespace Tests
         }
     }
 
+    // A modal dialog disables the other windows, so the classes that open windows never run at once.
+    [Collection("Windows")]
     public class DatabaseTests : IClassFixture<SqlStandIn>
     {
         private readonly SqlStandIn StandIn;
