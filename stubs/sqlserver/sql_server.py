@@ -252,6 +252,7 @@ class Handler(socketserver.BaseRequestHandler):
         self.packet_size = 4096
         self.db = None
         self.prepared = {}
+        self.last_handle = 0
 
     def read_message(self):
         data, kind = bytearray(), None
@@ -346,18 +347,22 @@ class Handler(socketserver.BaseRequestHandler):
     def rpc(self, data):
         proc, params = read_rpc(data)
         values = [p[2] for p in params]
-        named = {p[0].lstrip("@"): p[2] for p in params}
+
+        def by_name(first):
+            return {p[0].lstrip("@"): p[2] for p in params[first:]}
+
+        named = by_name(0)
         outputs = b""
         db, lock = self.db
         if proc == SP_EXECUTESQL:
-            sql, named = values[0], {p[0].lstrip("@"): p[2] for p in params[2:]}
+            sql, named = values[0], by_name(2)
         elif proc in (SP_PREPEXEC, SP_PREPARE):
-            handle = len(self.prepared) + 1
-            self.prepared[handle] = values[2]
-            outputs = self.return_value(params[0][0], handle)
-            sql, named = (values[2] if proc == SP_PREPEXEC else ""), {p[0].lstrip("@"): p[2] for p in params[3:]}
+            self.last_handle += 1
+            self.prepared[self.last_handle] = values[2]
+            outputs = self.return_value(params[0][0], self.last_handle)
+            sql, named = (values[2] if proc == SP_PREPEXEC else ""), by_name(3)
         elif proc == SP_EXECUTE:
-            sql, named = self.prepared.get(values[0], ""), {p[0].lstrip("@"): p[2] for p in params[1:]}
+            sql, named = self.prepared.get(values[0], ""), by_name(1)
         elif proc == SP_UNPREPARE:
             self.prepared.pop(values[0], None)
             sql = ""
