@@ -94,6 +94,8 @@ namespace Tests
 
             Assert.Same(Item, Manager.FindJob(Job.JobId));
             Assert.Same(Item, Manager[0]);
+            // The constructor has started the thread, so starting it again does nothing.
+            Item.StartJob();
             // The reset event starts unset and a pause keeps it so: the job waits until resumed.
             Item.PauseJob();
             Assert.False(Job.WaitOnJob(300));
@@ -105,7 +107,8 @@ namespace Tests
             Assert.Equal(new[] { "created", "completed" }, Watcher.Events);
 
             WaitingJob Killed = new WaitingJob();
-            IJobManagerItem Third = Manager.AddJob(Killed, (IJobManagerObserver)null);
+            IJobManagerItem Third = Manager.AddJob(Killed, true, null);
+            Assert.Same(Third, Manager.FindJob(Killed.JobId));
             Assert.False(Killed.WaitOnJob(200));
             Assert.True(Third.KillJob());
             Assert.True(Killed.WaitOnJob(5000));

@@ -108,6 +108,11 @@ namespace Tests
             }
             Assert.True(TestSupport.WaitFor(() => { lock (Events) return Events.Count(e => e == "disconnect") == 2; }));
             Assert.Equal(new[] { "connect", "connect", "one", "two" }, Events.Take(4));
+            Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 0));
+            // A start on a port that is already in use fails, and the server stays inactive.
+            TcpServerAsync Busy = new TcpServerAsync(Port);
+            Busy.Active = true;
+            Assert.False(Busy.Active);
             Server.Active = false;
             Assert.False(Server.Active);
         }
@@ -122,11 +127,13 @@ namespace Tests
             Process.Start(new ProcessStartInfo("openssl", "pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass:test -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1") { WorkingDirectory = Folder, UseShellExecute = false }).WaitForExit();
             X509Certificate2 Certificate = new X509Certificate2(Path.Combine(Folder, "cert.pfx"), "test");
 
-            TcpServerAsyncSSL Server = new TcpServerAsyncSSL(Certificate) { PortNo = Port };
+            TcpServerAsyncSSL Server = new TcpServerAsyncSSL(Certificate) { PortNo = Port, InterceptType = typeof(LengthPrefixIntercept) };
             List<string> Reads = new List<string>();
+            // Answers once both packets have been read.
             Server.OnReadData = (c, Data, Length) =>
             {
-                lock (Reads) Reads.Add(Encoding.ASCII.GetString(Data, 0, Length));
+                lock (Reads) Reads.Add(Body(Data, (uint)Length));
+                if (Reads.Count < 2) return;
                 AsyncConnectionContextSSL Context = (AsyncConnectionContextSSL)c;
                 Context.Send(Encoding.ASCII.GetBytes("plain"));
                 Context.WsWrapper = new WebSocketWrapper.RFC_6455();
@@ -138,16 +145,17 @@ namespace Tests
             using (SslStream Tls = new SslStream(Client.GetStream(), false, (s, c, ch, e) => true))
             {
                 Tls.AuthenticateAsClient("localhost", null, SslProtocols.Tls, false);
-                Tls.Write(Encoding.ASCII.GetBytes("ping"));
+                Tls.Write(Packet("ping").Concat(Packet("pong")).ToArray());
                 byte[] Expected = Encoding.ASCII.GetBytes("plain").Concat(new byte[] { 0x82, 6 }).Concat(Encoding.ASCII.GetBytes("framed")).ToArray();
                 byte[] Received = new byte[Expected.Length];
                 int Total = 0;
                 Client.ReceiveTimeout = 10000;
                 while (Total < Received.Length) Total += Tls.Read(Received, Total, Received.Length - Total);
                 Assert.Equal(Expected, Received);
-                Assert.Equal(new[] { "ping" }, Reads);
+                Assert.Equal(new[] { "ping", "pong" }, Reads);
                 Assert.Equal(1, Server.TotalConnections);
             }
+            Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 0));
             Server.Active = false;
         }
 

@@ -33,9 +33,9 @@ namespace CoreFrameworkLibrary
 
         public void StartJob()
         {
-            // The thread was already started by the constructor, and a thread cannot be started
-            // twice, so this only has an effect if that start did not happen.
-            if (!IsAutoJob && JobExecuter != null)
+            // The constructor has already started the thread, and a thread cannot be started
+            // twice, so only a thread that is still unstarted is started here.
+            if (!IsAutoJob && JobExecuter != null && JobExecuter.ThreadState == ThreadState.Unstarted)
             {
                 JobExecuter.Start(this);
             }

@@ -44,10 +44,9 @@ namespace CoreFrameworkLibrary
 
         public IJobManagerItem AddJob(IJob Job, bool IsAutoJob = false,  IJobManagerObserver Observer = null)
         {
-            // This overload never adds the item to the dictionary, so FindJob and the indexer
-            // cannot reach it.
             IJobManagerItem Item = new JobManagerItem(this, Job, Observer);
             Item.IsAutoJob = IsAutoJob;
+            items.Add(Item.Job.JobId, Item);
 
 
             return Item;

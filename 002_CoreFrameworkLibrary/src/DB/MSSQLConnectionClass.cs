@@ -14,7 +14,7 @@ namespace CoreFrameworkLibrary.DB {
                 f_SqlConnection = new System.Data.SqlClient.SqlConnection();
                 f_SqlConnection.ConnectionString = "Data Source=" + Params.ServerAddress + ";User Id=" + Params.UserName + "; Initial Catalog=" + Params.DatabaseName + ";Password=" + Params.Password + ";";
             } catch (Exception e) {
-                Logger.WriteLog("OracleConnectionClass.Connection Exception:" + e, LogType.General);
+                Logger.WriteLog("MSSQLConnectionClass.Connection Exception:" + e, LogType.General);
             }
         }
 

@@ -146,7 +146,7 @@ namespace CoreFrameworkLibrary.Networking
                         f_Listenersocket.AcceptAsync(f_ConnectEventArgs);
                     }
                     catch (Exception exc)
-                    { Logger.WriteLog(ToString() + ": Exception while setting the Server active. " + exc.Message, LogType.General); }
+                    { value = false; Logger.WriteLog(ToString() + ": Exception while setting the Server active. " + exc.Message, LogType.General); }
                 }
                 else if (!value)
                 {
@@ -265,6 +265,7 @@ namespace CoreFrameworkLibrary.Networking
                 }
                 if (e.BytesTransferred == 0)
                 {
+                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out cc2);
                     e.AcceptSocket.Disconnect(false);
                     if (f_OnDisconnect != null)
                     {
@@ -391,6 +392,12 @@ namespace CoreFrameworkLibrary.Networking
                 AsyncConnectionContextSSL cc = new AsyncConnectionContextSSL();
                 cc.Buffer = new byte[8192];
                 cc.ConnectedSocket = e.AcceptSocket;
+                if (InterceptType != null)
+                {
+                    cc.Intercept = (ConnectionIntercept)Activator.CreateInstance(InterceptType);
+                    cc.FetchSequencer();
+                    cc.Sequencer.SetBufferSize(cc.Buffer.Length * 2);
+                }
 
                 f_ConnectedContexts[cc.ConnectedSocket] = cc;
 
@@ -484,6 +491,7 @@ namespace CoreFrameworkLibrary.Networking
                 _recv = cc.sslStream.EndRead(Result);
                 if (_recv == 0)
                 {
+                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc2);
                     cc.ConnectedSocket.Disconnect(false);
                     if (OnDisconnect != null)
                     {
