@@ -44,9 +44,8 @@ namespace CoreFrameworkLibrary
 
         public IJobManagerItem AddJob(IJob Job, bool IsAutoJob = false,  IJobManagerObserver Observer = null)
         {
-            IJobManagerItem Item = new JobManagerItem(this, Job, Observer);
+            IJobManagerItem Item = AddJob(Job, Observer);
             Item.IsAutoJob = IsAutoJob;
-            items.Add(Item.Job.JobId, Item);
 
 
             return Item;

@@ -198,12 +198,7 @@ namespace CoreFrameworkLibrary.Networking
                 AsyncConnectionContext cc = new AsyncConnectionContext();
                 cc.Buffer = new byte[8192];
                 cc.ReceiveEventArgs = sargs;
-                if (f_InterceptType != null)
-                {
-                    cc.Intercept = (ConnectionIntercept)Activator.CreateInstance(f_InterceptType);
-                    cc.FetchSequencer();
-                    cc.Sequencer.SetBufferSize(cc.Buffer.Length * 2);
-                }
+                SetIntercept(cc);
 
                 sargs.SetBuffer(cc.Buffer, 0, cc.Buffer.Length);
                 sargs.Completed += new EventHandler<SocketAsyncEventArgs>(receiveargs_Completed);
@@ -235,6 +230,18 @@ namespace CoreFrameworkLibrary.Networking
                 {
                     f_Listenersocket.AcceptAsync(e);
                 }
+            }
+        }
+        /// <summary>
+        /// Gives a new connection its own intercept of InterceptType, and the intercept's sequencer.
+        /// </summary>
+        protected void SetIntercept(AsyncConnectionContext cc)
+        {
+            if (f_InterceptType != null)
+            {
+                cc.Intercept = (ConnectionIntercept)Activator.CreateInstance(f_InterceptType);
+                cc.FetchSequencer();
+                cc.Sequencer.SetBufferSize(cc.Buffer.Length * 2);
             }
         }
         private void receiveargs_Completed(object sender, SocketAsyncEventArgs e)
@@ -392,12 +399,7 @@ namespace CoreFrameworkLibrary.Networking
                 AsyncConnectionContextSSL cc = new AsyncConnectionContextSSL();
                 cc.Buffer = new byte[8192];
                 cc.ConnectedSocket = e.AcceptSocket;
-                if (InterceptType != null)
-                {
-                    cc.Intercept = (ConnectionIntercept)Activator.CreateInstance(InterceptType);
-                    cc.FetchSequencer();
-                    cc.Sequencer.SetBufferSize(cc.Buffer.Length * 2);
-                }
+                SetIntercept(cc);
 
                 f_ConnectedContexts[cc.ConnectedSocket] = cc;
 
