@@ -155,6 +155,14 @@ namespace Tests
                 Zip.AddEntry("added.txt", "added");
                 Zip.Save(Path.Combine(Site, "update.zip"));
             }
+            // An update whose file cannot take the place of a folder of the program.
+            Directory.CreateDirectory(Path.Combine(Folder, "plugins"));
+            using (Ionic.Zip.ZipFile Zip = new Ionic.Zip.ZipFile())
+            {
+                Zip.AddEntry("readme.txt", "new");
+                Zip.AddEntry("plugins", "file");
+                Zip.Save(Path.Combine(Site, "broken.zip"));
+            }
             int Port = TestSupport.FreePort();
             Process Web = TestSupport.StartPython("-m http.server --bind 127.0.0.1 --directory \"" + Site + "\" " + Port, Port);
             string Settings = Path.Combine(Folder, "settings.xml");
@@ -168,6 +176,17 @@ namespace Tests
                 Process Child = Start(Path.Combine(Folder, "Tests.exe"), "update \"" + Settings + "\"", Folder);
                 Assert.Equal("False", Child.StandardOutput.ReadToEnd());
                 Assert.Equal("old", File.ReadAllText(Path.Combine(Folder, "readme.txt")));
+
+                // An install that fails part way puts the old files back and does not close.
+                File.WriteAllText(Path.Combine(Site, "version.txt"), "Update=Y\nVersion=2\nFile=broken.zip");
+                Child = Start(Path.Combine(Folder, "Tests.exe"), "update \"" + Settings + "\"", Folder);
+                Assert.Equal("False", Child.StandardOutput.ReadToEnd());
+                Assert.Equal("old", File.ReadAllText(Path.Combine(Folder, "readme.txt")));
+                Assert.False(Directory.Exists(Path.Combine(Folder, "download")));
+
+                // Lines end at any end of line, and only there.
+                File.WriteAllText(Path.Combine(Site, "lines.txt"), "Version=2|beta\r\nFile=update.zip\rUpdate=Y\n");
+                Assert.Equal(new[] { "Version=2|beta", "File=update.zip", "Update=Y", "" }, new DownloadHelper().GetTextContent("http://127.0.0.1:" + Port + "/lines.txt"));
 
                 File.WriteAllText(Path.Combine(Site, "version.txt"), "Update=Y\nVersion=2\nFile=update.zip");
                 Child = Start(Path.Combine(Folder, "Tests.exe"), "update \"" + Settings + "\"", Folder);

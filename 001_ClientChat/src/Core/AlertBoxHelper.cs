@@ -154,6 +154,7 @@ namespace ClientChat.Core
         public bool DownloadAvailableVersion()
         {
             bool isClosingToInstall = false;
+            string currentPath = null, downloadPath = null, backupPath = null;
             try
             {
                 if (LoclConfiguration.ReadString("Application","DownloadVersion","")!=DownloadVersion)
@@ -187,10 +188,10 @@ namespace ClientChat.Core
                     {
                         if (result[0].Split('=')[1].Trim() == "Y" && result[1].Split('=')[1].Trim() != DownloadVersion)
                         {
-                            var currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+                            currentPath = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
 
-                            var downloadPath = Path.Combine(currentPath, "download");
-                            var backupPath = Path.Combine(currentPath, "backup");
+                            downloadPath = Path.Combine(currentPath, "download");
+                            backupPath = Path.Combine(currentPath, "backup");
                             if (Directory.Exists(backupPath))
                                 Directory.Delete(backupPath, true);
                             Directory.CreateDirectory(backupPath);
@@ -227,7 +228,21 @@ namespace ClientChat.Core
             }
             catch (Exception ex)
             {
-                CoreFrameworkLibrary.CoreFramework.DefaultLogger.Logger.WriteLog($"Method : {"CheckDownloadAvailableVersion"}\nError: {ex.Message}\n", LogType.Info);
+                CoreFrameworkLibrary.CoreFramework.DefaultLogger.Logger.WriteLog($"Method : {"CheckDownloadAvailableVersion"}\nError: {ex.Message}\n", LogType.Exception);
+                if (isClosingToInstall)
+                {
+                    // A file failed to install: the old files are put back from backup, the
+                    // download is dropped, and the program goes on with the version it has.
+                    foreach (string file in Directory.GetFiles(backupPath))
+                    {
+                        var applicationFile = Path.Combine(currentPath, Path.GetFileName(file));
+                        if (File.Exists(applicationFile))
+                            File.Delete(applicationFile);
+                        File.Move(file, applicationFile);
+                    }
+                    Directory.Delete(downloadPath, true);
+                    isClosingToInstall = false;
+                }
             }
             return isClosingToInstall;
         }

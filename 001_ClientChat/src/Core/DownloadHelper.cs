@@ -24,7 +24,7 @@ namespace ClientChat.Core
                 {
                     using (Stream sr = response.GetResponseStream())
                     {
-                        result = new StreamReader(sr).ReadToEnd().Replace(Environment.NewLine, "|").Split('|');
+                        result = new StreamReader(sr).ReadToEnd().Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
                         response.Close();
                         request.Abort();
                     }
@@ -75,6 +75,9 @@ namespace ClientChat.Core
             catch (Exception ex)
             {
                 CommonFunctions.WriteLog(ex,nameof(this.Download));
+                // A download that failed part way leaves no file, so the caller does not take it.
+                if (File.Exists(pLocalFile))
+                    File.Delete(pLocalFile);
             }
         }
     }
