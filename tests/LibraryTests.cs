@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using CoreFrameworkLibrary;
@@ -36,6 +37,10 @@ namespace Tests
             Assert.Equal(30609, Loaded.ReadValue<int>("App", "Port"));
             Assert.Equal("none", Loaded.ReadString("App", "Missing", "none"));
             Assert.Equal(-1, Loaded.ReadInt("Other", "Port", -1));
+
+            // A file edited by hand, with a comment under the root.
+            File.WriteAllText(FileName, "<Config><!-- chat --><App><Port>1</Port></App></Config>");
+            Assert.Equal(1, new XmlConfiguration(FileName).ReadInt("App", "Port"));
         }
 
         private class Collector : IObserver<string>
@@ -162,6 +167,25 @@ namespace Tests
             S.ProcessPacket(new byte[] { 1 }, 1);
             Assert.Throws<NotSupportedException>(() => S.SetBufferSize(10));
             Assert.Throws<AssertionFailed>(() => Sequencer(0, 0, false, 0).GetValidPacket(out uint Size));
+
+            // A length text that is not a number drops the buffered data, and the next packet is read.
+            NetworkPacketSequencer Text = Sequencer(5, 0, false, 3);
+            Text.ProcessPacket(Encoding.ASCII.GetBytes("0x1y"), 4);
+            Assert.False(Text.IsValidPacket);
+            // The length text is read once its Header characters are in, also below five bytes.
+            Text.ProcessPacket(Encoding.ASCII.GetBytes("001z"), 4);
+            Assert.Equal("001z", Encoding.ASCII.GetString(Text.GetValidPacket(out uint TextSize)));
+
+            // Data buffered past the buffer's size is kept: a packet of 60 bytes, then one of 30 in
+            // a chunk with the first one's end.
+            NetworkPacketSequencer Large = Sequencer(1, 0, false, 1);
+            byte[] Stream = new byte[90];
+            Stream[0] = 59;
+            Stream[60] = 29;
+            Large.ProcessPacket(Stream, 40);
+            Large.ProcessPacket(Stream.Skip(40).ToArray(), 50);
+            Assert.Equal(60u, (uint)Large.GetValidPacket(out uint LargeSize).Length);
+            Assert.Equal(Stream.Skip(60).ToArray(), Large.GetValidPacket(out LargeSize));
         }
 
         [Fact]

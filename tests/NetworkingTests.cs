@@ -50,10 +50,11 @@ namespace Tests
             Server.InterceptType = typeof(LengthPrefixIntercept);
             Server.OnConnect = c => { lock (ServerEvents) ServerEvents.Add("connect"); };
             Server.OnDisconnect = c => { lock (ServerEvents) ServerEvents.Add("disconnect"); };
-            // The server answers each packet with its text upper-cased.
+            // The server answers each packet with its text upper-cased, after a short pause.
             Server.OnReadFromClient = (Data, Length, Context) =>
             {
                 lock (ServerEvents) ServerEvents.Add(Body(Data, Length));
+                System.Threading.Thread.Sleep(20);
                 byte[] Answer = Packet(Body(Data, Length).ToUpper());
                 Context.Write(Answer, Answer.Length);
             };
@@ -78,12 +79,27 @@ namespace Tests
             Assert.Equal(new[] { "HELLO", "WORLD", "SPLIT PACKET" }, Answers);
             Assert.Single(Server.ConnectedClients);
 
-            Server.Active = false;
-            Assert.True(TestSupport.WaitFor(() => { lock (ServerEvents) return ServerEvents.Contains("disconnect"); }));
-            Assert.Equal(new[] { "connect", "hello", "world", "split packet", "disconnect" }, ServerEvents);
-            Assert.Empty(Server.ConnectedClients);
+            // A client that closes is noticed by the server, which drops it from its list.
             Client.Active = false;
             Assert.False(Client.Active);
+            Assert.True(TestSupport.WaitFor(() => { lock (ServerEvents) return ServerEvents.Contains("disconnect"); }));
+            Assert.True(TestSupport.WaitFor(() => Server.ConnectedClients.Count == 0));
+
+            // Without a reader thread, Read waits for the answer.
+            TcpClientEndPoint Reader = new TcpClientEndPoint { Address = "127.0.0.1", Port = Port };
+            Reader.Active = true;
+            byte[] Question = Packet("read");
+            Reader.Write(Question, Question.Length);
+            byte[] Reply = new byte[6];
+            Assert.Equal(6, Reader.Read(ref Reply, 6));
+            Assert.Equal("READ", Body(Reply, 6));
+
+            // Stopping the server disconnects the clients it still has.
+            Server.Active = false;
+            Assert.True(TestSupport.WaitFor(() => { lock (ServerEvents) return ServerEvents.Count(e => e == "disconnect") == 2; }));
+            Assert.Equal(new[] { "connect", "hello", "world", "split packet", "disconnect", "connect", "read", "disconnect" }, ServerEvents);
+            Assert.Empty(Server.ConnectedClients);
+            Reader.Active = false;
         }
 
         [Fact]
@@ -92,8 +108,9 @@ namespace Tests
             int Port = TestSupport.FreePort();
             TcpServerAsync Server = new TcpServerAsync(Port) { InterceptType = typeof(LengthPrefixIntercept) };
             List<string> Events = new List<string>();
+            List<AsyncConnectionContext> Closed = new List<AsyncConnectionContext>();
             Server.OnConnect = c => { lock (Events) Events.Add("connect"); };
-            Server.OnDisconnect = c => { lock (Events) Events.Add("disconnect"); };
+            Server.OnDisconnect = c => { lock (Events) { Events.Add("disconnect"); Closed.Add(c); } };
             Server.OnReadData = (c, Data, Length) => { lock (Events) Events.Add(Body(Data, (uint)Length)); };
             Server.Active = true;
 
@@ -109,6 +126,8 @@ namespace Tests
             Assert.True(TestSupport.WaitFor(() => { lock (Events) return Events.Count(e => e == "disconnect") == 2; }));
             Assert.Equal(new[] { "connect", "connect", "one", "two" }, Events.Take(4));
             Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 0));
+            // The server closes its side of each connection that the peer closed.
+            Assert.True(TestSupport.WaitFor(() => Closed.All(c => { try { return c.ConnectedSocket.Available < 0; } catch (ObjectDisposedException) { return true; } })));
             // A start on a port that is already in use fails, and the server stays inactive.
             TcpServerAsync Busy = new TcpServerAsync(Port);
             Busy.Active = true;
@@ -129,12 +148,13 @@ namespace Tests
 
             TcpServerAsyncSSL Server = new TcpServerAsyncSSL(Certificate) { PortNo = Port, InterceptType = typeof(LengthPrefixIntercept) };
             List<string> Reads = new List<string>();
+            AsyncConnectionContextSSL Context = null;
             // Answers once both packets have been read.
             Server.OnReadData = (c, Data, Length) =>
             {
                 lock (Reads) Reads.Add(Body(Data, (uint)Length));
                 if (Reads.Count < 2) return;
-                AsyncConnectionContextSSL Context = (AsyncConnectionContextSSL)c;
+                Context = (AsyncConnectionContextSSL)c;
                 Context.Send(Encoding.ASCII.GetBytes("plain"));
                 Context.WsWrapper = new WebSocketWrapper.RFC_6455();
                 Context.Send(Encoding.ASCII.GetBytes("framed"));
@@ -144,7 +164,8 @@ namespace Tests
             using (TcpClient Client = new TcpClient("127.0.0.1", Port))
             using (SslStream Tls = new SslStream(Client.GetStream(), false, (s, c, ch, e) => true))
             {
-                Tls.AuthenticateAsClient("localhost", null, SslProtocols.Tls, false);
+                // A client that offers TLS 1.2 alone.
+                Tls.AuthenticateAsClient("localhost", null, SslProtocols.Tls12, false);
                 Tls.Write(Packet("ping").Concat(Packet("pong")).ToArray());
                 byte[] Expected = Encoding.ASCII.GetBytes("plain").Concat(new byte[] { 0x82, 6 }).Concat(Encoding.ASCII.GetBytes("framed")).ToArray();
                 byte[] Received = new byte[Expected.Length];
@@ -155,6 +176,13 @@ namespace Tests
                 Assert.Equal(new[] { "ping", "pong" }, Reads);
                 Assert.Equal(1, Server.TotalConnections);
             }
+            Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 0));
+            // The closed connection's socket is released.
+            Assert.True(TestSupport.WaitFor(() => Context.ConnectedSocket == null));
+
+            // A client that drops out during the handshake is dropped.
+            using (TcpClient Plain = new TcpClient("127.0.0.1", Port))
+                Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 1));
             Assert.True(TestSupport.WaitFor(() => Server.TotalConnections == 0));
             Server.Active = false;
         }

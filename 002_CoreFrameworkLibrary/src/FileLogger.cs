@@ -30,8 +30,10 @@ namespace CoreFrameworkLibrary
 
             public void Dispose()
             {
-                if (f_Observers != null && f_Observers.Contains(observer))
-                    f_Observers.Remove(observer);
+                // Under the log's lock, so a line being told to the observers is not disturbed.
+                lock (lockthis)
+                    if (f_Observers != null && f_Observers.Contains(observer))
+                        f_Observers.Remove(observer);
             }
         }
         /// <summary>
@@ -105,10 +107,13 @@ namespace CoreFrameworkLibrary
         /// </summary>
         public IDisposable Subscribe(IObserver<string> observer)
         {
-            if (f_Observers == null)
-                f_Observers = new List<IObserver<string>>();
-            f_Observers.Add(observer);
-            return new UnSubscriber(f_Observers, observer);
+            lock (lockthis)
+            {
+                if (f_Observers == null)
+                    f_Observers = new List<IObserver<string>>();
+                f_Observers.Add(observer);
+                return new UnSubscriber(f_Observers, observer);
+            }
         }
 
     }

@@ -97,6 +97,7 @@ namespace CoreFrameworkLibrary
                 try
                 {    // this is where the actual work get started for the added job
                     Job.ExecuteJob(out retCode);
+                    Job.ErrorCode = retCode;
                     Job.Active = false;
                 }
 

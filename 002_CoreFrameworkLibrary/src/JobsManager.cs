@@ -35,9 +35,9 @@ namespace CoreFrameworkLibrary
         public IJobManagerItem AddJob(IJob Job, IJobManagerObserver Observer = null)
         {
             IJobManagerItem Item = new JobManagerItem(this, Job, Observer);
-            // A job id that is already present makes Add throw, but the item's thread is already
-            // running by then.
-            items.Add(Item.Job.JobId, Item);
+            // A thread id can be given again once its thread has ended, so a finished job under the
+            // same id gives way to the new one.
+            items[Item.Job.JobId] = Item;
 
             return Item;
         }

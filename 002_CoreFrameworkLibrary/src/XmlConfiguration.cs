@@ -42,9 +42,15 @@ namespace CoreFrameworkLibrary
             F_Document = new XmlDocument();
             // With no resolver, no external resources are fetched while loading.
             F_Document.XmlResolver = null;
-            F_Document.Load(F);
-            // The file is not held open. Save later writes by name.
-            F.Close();
+            try
+            {
+                F_Document.Load(F);
+            }
+            finally
+            {
+                // The file is not held open, even when it does not load. Save later writes by name.
+                F.Close();
+            }
             F_Elements = new Dictionary<string, XmlNode>();
             LoadElements();
             F_FileName = FileName;
@@ -53,12 +59,11 @@ namespace CoreFrameworkLibrary
         private void LoadElements()
         {
             F_RootNode = F_Document.DocumentElement;
-            // Every child of the root is cast to XmlElement, so a comment or text node there
-            // throws InvalidCastException. Two sections with the same name throw
-            // ArgumentException.
-            foreach (XmlElement l in F_RootNode.ChildNodes)
+            // Only elements under the root are sections; a comment there is passed over. Two
+            // sections with the same name throw ArgumentException.
+            foreach (XmlNode l in F_RootNode.ChildNodes)
             {
-                F_Elements.Add(l.Name, l);
+                if (l is XmlElement) F_Elements.Add(l.Name, l);
             }
 
         }
@@ -80,6 +85,11 @@ namespace CoreFrameworkLibrary
                 if (ResultNode == null && CreateIfNot)
                 {
                     ResultNode = CreateKey(SectionElement, Key);
+                }
+                // An empty key to be written, such as <Port/>, gets a text node to hold the value.
+                else if (CreateIfNot && !ResultNode.HasChildNodes)
+                {
+                    ResultNode.AppendChild(F_Document.CreateNode("text", Key, ""));
                 }
                 return ResultNode;
             }
@@ -122,8 +132,7 @@ namespace CoreFrameworkLibrary
         public void WriteInt(string Section, string Key, int Value)
         {
             XmlNode Element = GetKey(Section, Key,true);
-            // Keys made by CreateKey always have a child node. An existing empty element such as
-            // <Port/> is left unchanged, unlike in WriteString.
+            // GetKey gives every key to be written a child node, an existing empty one too.
             if (Element.HasChildNodes)
             {
                 Element.ChildNodes[0].Value = Value.ToString();
@@ -229,8 +238,7 @@ namespace CoreFrameworkLibrary
         public void WriteString(string Section, string Key, string Value)
         {
             XmlNode Element = GetKey(Section, Key, true);
-            // Unlike the other writers, this adds a text node when the key has none, so it can
-            // fill an empty element.
+            // GetKey has already given an empty key its text node.
             if (!Element.HasChildNodes)
             {
                 Element.AppendChild(F_Document.CreateNode("text", Key, ""));

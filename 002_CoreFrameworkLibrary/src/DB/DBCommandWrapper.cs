@@ -184,6 +184,17 @@ namespace CoreFrameworkLibrary.DB
 
         public DbDataReader Reader { get { return f_reader; } }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The open reader is closed and the provider command disposed with the wrapper.
+            if (disposing)
+            {
+                if (Assertion.Assigned(f_reader, false)) f_reader.Close();
+                f_dbcommand.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         public void SetStoredProcInformation(StoredProcInfo Info, object[] Params = null)
         {
             if (Assertion.Assigned(Info, false))

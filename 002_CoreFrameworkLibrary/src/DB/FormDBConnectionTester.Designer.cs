@@ -70,6 +70,7 @@ namespace CoreFrameworkLibrary.DB
             // 
             // comboBoxRDBMSTypes
             // 
+            this.comboBoxRDBMSTypes.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.comboBoxRDBMSTypes.FormattingEnabled = true;
             this.comboBoxRDBMSTypes.Items.AddRange(new object[] {
             "MSSQL",

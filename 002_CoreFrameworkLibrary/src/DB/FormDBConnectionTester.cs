@@ -41,8 +41,7 @@ namespace CoreFrameworkLibrary.DB
             F_DBConnectionManager.Params.UserName = this.textBoxUserId.Text;
             F_DBConnectionManager.Params.ServerAddress = this.textBoxServerAddress.Text;
             // The combo index is cast straight to RDBMSType, so the item order MSSQL, Oracle,
-            // MYSQL must match the enum order. With no selection the index is -1 and the cast
-            // still succeeds.
+            // MYSQL must match the enum order. The combo takes no typed text, so one is selected.
             F_DBConnectionManager.Params.DatabaseType = (RDBMSType)this.comboBoxRDBMSTypes.SelectedIndex;
 
             CheckConnection();
@@ -61,10 +60,12 @@ namespace CoreFrameworkLibrary.DB
         public static bool Execute(DBConnectionManager Manager)
         {
             Application.EnableVisualStyles();
-            FormDBConnectionTester Dialog = new FormDBConnectionTester(Manager);
-            Dialog.ShowDialog();
-            // Only a successful check gives OK. Cancel and closing the window do not.
-            return Dialog.DialogResult == System.Windows.Forms.DialogResult.OK;
+            using (FormDBConnectionTester Dialog = new FormDBConnectionTester(Manager))
+            {
+                Dialog.ShowDialog();
+                // Only a successful check gives OK. Cancel and closing the window do not.
+                return Dialog.DialogResult == System.Windows.Forms.DialogResult.OK;
+            }
         }
         public DBConnectionManager Manager
         {

@@ -31,7 +31,13 @@ namespace CoreFrameworkLibrary.DB
 
         ~OracleConnectionClass()
         {
-            this.f_OracleConnection.Dispose();
+            // The connection is missing after a failed constructor, and may be finalized already;
+            // an exception here would end the process.
+            try
+            {
+                this.f_OracleConnection?.Dispose();
+            }
+            catch { }
         }
 
         #region Overridden Methods

@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 
 namespace CoreFrameworkLibrary.Networking
 {
@@ -83,7 +84,7 @@ namespace CoreFrameworkLibrary.Networking
             {
                 sslStream.Write(Data);
             }
-            catch { }
+            catch { _ret = 0; }
             return _ret;
         }
     }
@@ -143,7 +144,9 @@ namespace CoreFrameworkLibrary.Networking
                         f_Listenersocket.Listen(100);
                         f_ConnectEventArgs.Completed += new EventHandler<SocketAsyncEventArgs>(ConnectEventArgs_Completed);
                         f_ConnectEventArgs.UserToken = f_Listenersocket;
-                        f_Listenersocket.AcceptAsync(f_ConnectEventArgs);
+                        // Active before the first accept, so its completion accepts again.
+                        f_active = true;
+                        AcceptNext(f_ConnectEventArgs);
                     }
                     catch (Exception exc)
                     { value = false; Logger.WriteLog(ToString() + ": Exception while setting the Server active. " + exc.Message, LogType.General); }
@@ -217,7 +220,7 @@ namespace CoreFrameworkLibrary.Networking
                         Logger.WriteLog(ToString() + ": Exception in OnConnect: " + exc.Message, LogType.Exception);
                     }
                 }
-                cc.ConnectedSocket.ReceiveAsync(sargs);
+                ReceiveNext(cc, sargs);
             }
             catch(Exception exc)
             {
@@ -228,10 +231,34 @@ namespace CoreFrameworkLibrary.Networking
                 e.AcceptSocket = null;
                 if (f_active)
                 {
-                    f_Listenersocket.AcceptAsync(e);
+                    AcceptNext(e);
                 }
             }
         }
+        /// <summary>
+        /// Starts the next accept. One that completes at once raises no Completed event, so it is
+        /// handled on a pool thread; a listener that Active = false has closed meanwhile ends the
+        /// accepting.
+        /// </summary>
+        protected void AcceptNext(SocketAsyncEventArgs e)
+        {
+            try
+            {
+                if (!f_Listenersocket.AcceptAsync(e))
+                    ThreadPool.QueueUserWorkItem(obj => ConnectEventArgs_Completed(f_Listenersocket, e));
+            }
+            catch (ObjectDisposedException) { }
+        }
+
+        /// <summary>
+        /// Starts the next receive; one that completes at once is handled on a pool thread.
+        /// </summary>
+        private void ReceiveNext(AsyncConnectionContext cc, SocketAsyncEventArgs e)
+        {
+            if (!cc.ConnectedSocket.ReceiveAsync(e))
+                ThreadPool.QueueUserWorkItem(obj => receiveargs_Completed(cc.ConnectedSocket, e));
+        }
+
         /// <summary>
         /// Gives a new connection its own intercept of InterceptType, and the intercept's sequencer.
         /// </summary>
@@ -285,6 +312,9 @@ namespace CoreFrameworkLibrary.Networking
                             Logger.WriteLog(ToString() + ": Exception in OnDisconnect. " + exc.Message, LogType.Exception);
                         }
                     }
+                    e.AcceptSocket.Close();
+                    e.AcceptSocket = null;
+                    e.Dispose();
                     return;
                 }
             }
@@ -330,7 +360,7 @@ namespace CoreFrameworkLibrary.Networking
                 {
                     if (cc.ConnectedSocket.Connected)
                     {
-                        cc.ConnectedSocket.ReceiveAsync(e);
+                        ReceiveNext(cc, e);
                     }
                 }
             }
@@ -418,7 +448,7 @@ namespace CoreFrameworkLibrary.Networking
                 TcpClient tc = new TcpClient();
                 tc.Client = cc.ConnectedSocket;
                 cc.sslStream = new SslStream(tc.GetStream(), false);
-                cc.sslStream.BeginAuthenticateAsServer(serverCertificate, false, SslProtocols.Tls, true, Authentication_Completed, cc);
+                cc.sslStream.BeginAuthenticateAsServer(serverCertificate, false, SslProtocols.Tls12, true, Authentication_Completed, cc);
             }
             catch (Exception exc)
             {
@@ -429,7 +459,7 @@ namespace CoreFrameworkLibrary.Networking
                 e.AcceptSocket = null;
                 if (f_active)
                 {
-                    f_Listenersocket.AcceptAsync(e);
+                    AcceptNext(e);
                 }
             }
         }
@@ -439,13 +469,16 @@ namespace CoreFrameworkLibrary.Networking
             AsyncConnectionContextSSL cc = Result.AsyncState as AsyncConnectionContextSSL;
             try
             {
-                if (cc.sslStream.IsAuthenticated)
-                    cc.sslStream.EndAuthenticateAsServer(Result);
-                else return;
+                // This throws when the handshake failed.
+                cc.sslStream.EndAuthenticateAsServer(Result);
             }
             catch (Exception exc)
             {
                 Logger.WriteLog(ToString() + ": Exception in Authentication_Completed: from " + cc.ConnectedSocket.RemoteEndPoint.ToString() + " " + exc.Message, LogType.Exception);
+                // A connection that failed its handshake is closed and dropped.
+                f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc2);
+                cc.sslStream.Close();
+                cc.ConnectedSocket.Close();
                 return;
             }
             try
@@ -506,12 +539,24 @@ namespace CoreFrameworkLibrary.Networking
                             Logger.WriteLog(ToString() + ": Exception in OnDisconnect. " + exc.Message, LogType.Exception);
                         }
                     }
+                    cc.ConnectedSocket.Close();
+                    cc.ConnectedSocket = null;
+                    cc.sslStream.Close();
+                    cc.sslStream.Dispose();
                     return;
                 }
             }
             catch (Exception exc)
             {
                 Logger.WriteLog(ToString() + ": Exception in receiveargs_Completed. " + exc.Message, LogType.Exception);
+                // A broken stream is read no more: the connection is closed and dropped.
+                if (cc.ConnectedSocket != null)
+                {
+                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc3);
+                    cc.ConnectedSocket.Close();
+                    cc.sslStream.Close();
+                }
+                return;
             }
             try
             {

@@ -44,17 +44,17 @@ namespace CoreFrameworkLibrary.Networking
         // is not assigned we cannot create a packet from this object.
         public void ProcessPacket(Byte[] Buffer,UInt32 Length)
         {
-            // Chunks must be strictly smaller than the buffer, but this does not guard against the
-            // accumulated data overflowing it. When that happens, Array.Copy throws, the exception
-            // is caught below, and the chunk is lost.
+            // Chunks must be strictly smaller than the buffer. When the data buffered with the
+            // chunk would overflow it, the buffer grows to hold both.
             if (!(Length < DataBuffer.Length)) throw new NotSupportedException("Length: " + Length.ToString() + " >= Buffer length " + DataBuffer.Length.ToString());
             try
             {
+                if (BufferLength + Length > DataBuffer.Length) Array.Resize(ref DataBuffer, (int)(BufferLength + Length));
                 Array.Copy(Buffer, 0, DataBuffer, BufferLength, Length);
                 BufferLength += Length;
                 // The length is decoded only once the whole length field has arrived, and only
                 // once per packet.
-                if((PacketLength == 0) && (BufferLength >= (LengthFieldSize + LengthFieldPosition)))
+                if((PacketLength == 0) && (BufferLength >= LengthFieldEnd))
                 {
                     AssignPacketLength();
                 }
@@ -64,6 +64,12 @@ namespace CoreFrameworkLibrary.Networking
             {
                 Logger.WriteLog(this.ToString() + ": Exception while processing packet. " + e.Message, LogType.Exception);
             }
+        }
+
+        // Where the length field ends: size 5's text is OuterHeaderSize characters long.
+        private UInt32 LengthFieldEnd
+        {
+            get { return LengthFieldPosition + (LengthFieldSize == 5 ? OuterHeaderSize : LengthFieldSize); }
         }
 
         public void Clear()
@@ -108,7 +114,7 @@ namespace CoreFrameworkLibrary.Networking
                     PacketLength = 0;
 
                     // if the buffer length is available enough to assemble the packet lenght field then assign the length field
-                    if (BufferLength >= (LengthFieldSize + LengthFieldPosition))
+                    if (BufferLength >= LengthFieldEnd)
                     {
                         AssignPacketLength();
                     }
@@ -178,10 +184,11 @@ namespace CoreFrameworkLibrary.Networking
                         break;
                     }
                 // Size 5 marks an ASCII decimal length. Its text is OuterHeaderSize characters
-                // long starting at the field position, and non-digit text throws.
+                // long starting at the field position; text that is not a number gives 0.
                 case 5:
                     {
-                        PacketLength = (UInt32)Convert.ToUInt32(Encoding.ASCII.GetString(DataBuffer, (int)LengthFieldPosition, (int)OuterHeaderSize)) + OuterHeaderSize;
+                        UInt32 TextLength;
+                        PacketLength = UInt32.TryParse(Encoding.ASCII.GetString(DataBuffer, (int)LengthFieldPosition, (int)OuterHeaderSize), out TextLength) ? TextLength + OuterHeaderSize : 0;
                         break;
                     }
                 default:

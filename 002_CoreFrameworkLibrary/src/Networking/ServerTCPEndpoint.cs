@@ -28,7 +28,7 @@ namespace CoreFrameworkLibrary.Networking
 
 
         /// <summary>
-        /// The finalizer stops any clients still listed. RemoveAt sits in finally so the loop
+        /// The finalizer stops any clients still listed. Remove sits in finally so the loop
         /// always ends, even when Stop throws.
         /// </summary>
         ~ServerTCPEndPoint()
@@ -47,7 +47,7 @@ namespace CoreFrameworkLibrary.Networking
                 }
                 finally
                 {
-                    ConnectedClients.RemoveAt(0);
+                    lock (ConnectedClients) ConnectedClients.Remove(client);
                 }
             }
         }
@@ -75,6 +75,7 @@ namespace CoreFrameworkLibrary.Networking
                         // stop the previous listener, its accept thread first, as in Active
                         listenerThread.Abort();
                         listener.Stop();
+                        _active = false;
                     }
                     catch (Exception e)
                     {
@@ -138,7 +139,12 @@ namespace CoreFrameworkLibrary.Networking
                                     // save the connected client so that this can be cleared if we stop the server
                                     TcpClientContext Context = new TcpClientContext(Client);
                                     Context.OnConnect = this.OnConnect;
-                                    Context.OnDisconnect = this.OnDisconnect;
+                                    // A client whose connection ends leaves the list.
+                                    Context.OnDisconnect = c =>
+                                    {
+                                        lock (ConnectedClients) ConnectedClients.Remove(c);
+                                        if (OnDisconnect != null) OnDisconnect(c);
+                                    };
                                     Context.OnRead = this.OnReadFromClient;
                                     // Each client gets its own intercept instance, because the
                                     // intercept holds per-connection sequencer state.
@@ -147,10 +153,10 @@ namespace CoreFrameworkLibrary.Networking
                                         Context.Intercept = (ConnectionIntercept)Activator.CreateInstance(InterceptType);
                                     }
 
+                                    // The context is listed before its reader starts, so an early
+                                    // disconnect finds it there to remove.
+                                    lock (ConnectedClients) ConnectedClients.Add(Context);
                                     Context.Start();
-                                    // ConnectedClients is a plain List that is added to here and
-                                    // cleared elsewhere without locking.
-                                    ConnectedClients.Add(Context);
                                 }
                                 catch (Exception e)
                                 {
@@ -182,14 +188,17 @@ namespace CoreFrameworkLibrary.Networking
                         listener.Stop();
                         _active = false;
 
-                        // for all the connected clients, stop the read thread and dispose the client
-                        foreach (TcpClientContext client in ConnectedClients)
+                        // for all the connected clients, stop the read thread and dispose the client;
+                        // each stopped client leaves the list, so a copy is walked
+                        TcpClientContext[] clients;
+                        lock (ConnectedClients) clients = ConnectedClients.ToArray();
+                        foreach (TcpClientContext client in clients)
                         {
                             client.Stop();
                         }
 
                         // clear the connected client list
-                        ConnectedClients.Clear();
+                        lock (ConnectedClients) ConnectedClients.Clear();
                     }
                     catch (Exception e)
                     {

@@ -89,13 +89,16 @@ namespace CoreFrameworkLibrary.Networking
 
 
                 // Connected only reflects the last socket operation, so a silent peer drop is
-                // noticed only when a read fails or keep-alive probes fail.
-                while (_client.Connected)
+                // noticed only when a read fails or keep-alive probes fail. A peer that closes
+                // leaves the socket readable with no data, which ends the loop. A Stop called from
+                // OnRead releases the client, which ends it too.
+                while (_client != null && _client.Connected)
                 {
                     try
                     {
                         if (!stream.DataAvailable)
                         {
+                            if (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Client.Available == 0) break;
                             Thread.Sleep(1);
                             continue;
                         }
@@ -136,6 +139,8 @@ namespace CoreFrameworkLibrary.Networking
                             }
                             else
                             {
+                                if (Intercept != null && Intercept.UseInterceptReadAndWrite)
+                                    DataToSend = Intercept.ProcessRead(DataToSend, Length, out Length);
                                 if (OnRead != null) OnRead(DataToSend, Length, this);
                             }
                         }
@@ -146,7 +151,8 @@ namespace CoreFrameworkLibrary.Networking
                     }
                 }
 
-                if (OnDisconnect != null) OnDisconnect(this);
+                // The ended connection's client is closed and released, and OnDisconnect raised.
+                Stop();
                 
             });
             WorkerThread.Start();
@@ -156,9 +162,10 @@ namespace CoreFrameworkLibrary.Networking
         {
             if (Assertion.Assigned(WorkerThread, false))
             {
-                // Abort stops the reader without running its loop's OnDisconnect; the call below
-                // raises it instead.
-                WorkerThread.Abort();
+                // Abort stops the reader without running its loop's end; the call below raises
+                // OnDisconnect instead. A reader that stops itself, from OnRead or at its loop's
+                // end, is not aborted and finishes by itself.
+                if (WorkerThread != Thread.CurrentThread) WorkerThread.Abort();
                 WorkerThread = null;
             }
 

@@ -63,8 +63,11 @@ namespace CoreFrameworkLibrary.Networking
 
         private void InitializeSocket()
         {
+            // A client left from a failed connect or a dropped connection is released first.
+            if (InternalClient != null) InternalClient.Close();
             InternalClient = new TcpClient();
-            InternalClient.ReceiveTimeout = 1;
+            // Read waits for data; the dedicated reader sets its own timeout.
+            InternalClient.ReceiveTimeout = 0;
             InternalClient.ReceiveBufferSize = 5 * 1024 * 1024;
             InternalClient.SendBufferSize = 5 * 1024 * 1024;
             InternalClient.NoDelay = true;
