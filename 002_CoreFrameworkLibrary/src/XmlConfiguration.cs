@@ -239,10 +239,6 @@ namespace CoreFrameworkLibrary
         {
             XmlNode Element = GetKey(Section, Key, true);
             // GetKey has already given an empty key its text node.
-            if (!Element.HasChildNodes)
-            {
-                Element.AppendChild(F_Document.CreateNode("text", Key, ""));
-            }
             Element.ChildNodes[0].Value = Value;
         }
         public bool ReadBoolean(string Section, string Key, bool Default = false)
