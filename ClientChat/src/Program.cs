@@ -31,7 +31,7 @@ namespace ClientChat
                 // startup goes on.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
-            catch (Exception ec)
+            catch (Exception)
             {
             }
             

@@ -1,4 +1,3 @@
-#pragma warning disable
 using System;
 
 namespace CoreFrameworkLibrary
@@ -63,8 +62,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tyChar(char piValue)
         {
-            tyChar _Obj = new tyChar(piValue);
-            return _Obj;
+            return new tyChar(piValue);
         }
 
         public static implicit operator char(tyChar tyObj)
@@ -101,8 +99,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tySByte(sbyte piValue)
         {
-            tySByte _Obj = new tySByte(piValue);
-            return _Obj;
+            return new tySByte(piValue);
         }
 
         public static implicit operator sbyte(tySByte tyObj)
@@ -139,8 +136,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tyByte(byte piValue)
         {
-            tyByte _Obj = new tyByte(piValue);
-            return _Obj;
+            return new tyByte(piValue);
         }
 
         public static implicit operator byte(tyByte tyObj)
@@ -177,8 +173,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tys16Int(short piValue)
         {
-            tys16Int _Obj = new tys16Int(piValue);
-            return _Obj;
+            return new tys16Int(piValue);
         }
 
         public static implicit operator short(tys16Int tyObj)
@@ -215,8 +210,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tyus16Int(UInt16 piValue)
         {
-            tyus16Int _Obj = new tyus16Int(piValue);
-            return _Obj;
+            return new tyus16Int(piValue);
         }
 
         public static implicit operator UInt16(tyus16Int tyObj)
@@ -253,8 +247,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tys32Int(int piValue)
         {
-            tys32Int _Obj = new tys32Int(piValue);
-            return _Obj;
+            return new tys32Int(piValue);
         }
 
         public static implicit operator int(tys32Int tyObj)
@@ -292,8 +285,7 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tyus32Int(uint piValue)
         {
-            tyus32Int _Obj = new tyus32Int(piValue);
-            return _Obj;
+            return new tyus32Int(piValue);
         }
 
         public static implicit operator int(tyus32Int pivalue)
@@ -336,14 +328,12 @@ namespace CoreFrameworkLibrary
 
         public static implicit operator tys64Int(System.Int64 piValue)
         {
-            tys64Int _Obj = new tys64Int(piValue);
-            return _Obj;
+            return new tys64Int(piValue);
         }
 
         public static implicit operator tys64Int(string piValue)
         {
-            tys64Int _Obj = new tys64Int(Convert.ToInt64(piValue));
-            return _Obj;
+            return new tys64Int(Convert.ToInt64(piValue));
         }
 
         public static implicit operator Int64(tys64Int tyObj)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CoreFrameworkLibrary.Interfaces;
 using System.IO;
-using System.Threading;
 namespace CoreFrameworkLibrary
 {
     /// <summary>
@@ -45,19 +44,12 @@ namespace CoreFrameworkLibrary
 
         public void WriteLog(string Text, LogType Type = LogType.General)
         {
-            bool gotLock = false;
-            try
+            lock (lockthis)
             {
-                Monitor.Enter(lockthis, ref gotLock);
-
                 swriter.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " : " + Text);
                 // Observers run while the lock is held. An exception from one reaches the caller
                 // after the line is already written.
                 NotifyObservers(Text);
-            }
-            finally
-            {
-                if (gotLock) Monitor.Exit(lockthis);
             }
 
         }

@@ -71,7 +71,7 @@ namespace CoreFrameworkLibrary
         /// Sets or returns the activation state of the Job through the 
         /// SetActive and GetActive methods.
         /// </summary>
-        public new Boolean Active
+        public Boolean Active
         {
             get
             {

@@ -392,7 +392,6 @@ namespace CoreFrameworkLibrary
         {
             if (Section != null && Key != null)
             {
-                System.Type TypeForT = typeof(T);
                 if (IsSectionExists(Section))
                 {
                     XmlNode SectionElement;

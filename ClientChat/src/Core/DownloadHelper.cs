@@ -54,17 +54,15 @@ namespace ClientChat.Core
                 {
                     using (Stream stream = response.GetResponseStream())
                     {
-                        var contentLength = response.ContentLength;
-                        long bytesTotal = 0, totalBytesRead = 0;
+                        int bytesRead = 0;
 
                         using (FileStream fs = new FileStream(pLocalFile, FileMode.Create))
                         {
                             byte[] buffer = new byte[4096];
                             int count = buffer.Length;
-                            while ((bytesTotal = stream.Read(buffer, 0, count)) > 0)
+                            while ((bytesRead = stream.Read(buffer, 0, count)) > 0)
                             {
-                                totalBytesRead += bytesTotal;                              
-                                fs.Write(buffer, 0, (int)bytesTotal);
+                                fs.Write(buffer, 0, bytesRead);
                             }
                         }
                         response.Close();

@@ -145,7 +145,7 @@ namespace CoreFrameworkLibrary.Networking
             {
                 case 1:
                     {
-                        PacketLength = (UInt32)DataBuffer[LengthFieldPosition] + OuterHeaderSize;
+                        PacketLength = DataBuffer[LengthFieldPosition] + OuterHeaderSize;
                         break;
                     }
                 case 2:
@@ -158,7 +158,7 @@ namespace CoreFrameworkLibrary.Networking
                             packetsize = BitConverter.ToUInt16(BitConverter.GetBytes(packetsize).Reverse().ToArray(), 0);
                         }
 
-                        PacketLength = (UInt32)(packetsize + OuterHeaderSize);
+                        PacketLength = packetsize + OuterHeaderSize;
                         break;
                     }
                             
@@ -178,7 +178,7 @@ namespace CoreFrameworkLibrary.Networking
                         }
                         else
                         {
-                            PacketLength = (UInt32)(PacketLength + OuterHeaderSize);
+                            PacketLength += OuterHeaderSize;
                         }
 
                         break;

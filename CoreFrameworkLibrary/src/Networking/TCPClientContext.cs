@@ -83,7 +83,7 @@ namespace CoreFrameworkLibrary.Networking
                         Sequencer = Intercept.PacketSequencer;
                         // The sequencer buffer is twice the read size, so a partial packet plus
                         // one full read of 8192 bytes can fit.
-                        Sequencer.SetBufferSize(2 * (int)_client.ReceiveBufferSize);
+                        Sequencer.SetBufferSize(2 * _client.ReceiveBufferSize);
                     }
                 }
 

@@ -274,18 +274,16 @@ namespace CoreFrameworkLibrary.Networking
         private void receiveargs_Completed(object sender, SocketAsyncEventArgs e)
         {
             AsyncConnectionContext cc = (AsyncConnectionContext)e.UserToken;
-            AsyncConnectionContext cc2 = null;
             try
             {
                 if (e.SocketError != SocketError.Success)
                 {
-                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out cc2);
+                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out _);
                     if (f_OnDisconnect != null)
                     {
                         try
                         {
                             f_OnDisconnect(cc);
-                            cc2 = null;
                         }
                         catch (Exception exc)
                         {
@@ -299,7 +297,7 @@ namespace CoreFrameworkLibrary.Networking
                 }
                 if (e.BytesTransferred == 0)
                 {
-                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out cc2);
+                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out _);
                     e.AcceptSocket.Disconnect(false);
                     if (f_OnDisconnect != null)
                     {
@@ -476,7 +474,7 @@ namespace CoreFrameworkLibrary.Networking
             {
                 Logger.WriteLog(ToString() + ": Exception in Authentication_Completed: from " + cc.ConnectedSocket.RemoteEndPoint.ToString() + " " + exc.Message, LogType.Exception);
                 // A connection that failed its handshake is closed and dropped.
-                f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc2);
+                f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out _);
                 cc.sslStream.Close();
                 cc.ConnectedSocket.Close();
                 return;
@@ -504,13 +502,12 @@ namespace CoreFrameworkLibrary.Networking
             {
                 if (!cc.ConnectedSocket.Connected)
                 {
-                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc2);
+                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out _);
                     if (OnDisconnect != null)
                     {
                         try
                         {
                             OnDisconnect(cc);
-                            cc2 = null;
                         }
                         catch (Exception exc)
                         {
@@ -526,7 +523,7 @@ namespace CoreFrameworkLibrary.Networking
                 _recv = cc.sslStream.EndRead(Result);
                 if (_recv == 0)
                 {
-                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc2);
+                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out _);
                     cc.ConnectedSocket.Disconnect(false);
                     if (OnDisconnect != null)
                     {
@@ -552,7 +549,7 @@ namespace CoreFrameworkLibrary.Networking
                 // A broken stream is read no more: the connection is closed and dropped.
                 if (cc.ConnectedSocket != null)
                 {
-                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out AsyncConnectionContext cc3);
+                    f_ConnectedContexts.TryRemove(cc.ConnectedSocket, out _);
                     cc.ConnectedSocket.Close();
                     cc.sslStream.Close();
                 }
