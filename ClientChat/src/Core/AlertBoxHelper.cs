@@ -157,12 +157,12 @@ namespace ClientChat.Core
             string currentPath = null, downloadPath = null, backupPath = null;
             try
             {
-                if (LoclConfiguration.ReadString("Application","DownloadVersion","")!=DownloadVersion)
+                if (LoclConfiguration.ReadString(clsConfigratuation.config_ApplicationSection, clsConfigratuation.config_DownloadVersion, "")!=DownloadVersion)
                 {
-                    LoclConfiguration.WriteString("Application", "DownloadVersion", DownloadVersion);
+                    LoclConfiguration.WriteString(clsConfigratuation.config_ApplicationSection, clsConfigratuation.config_DownloadVersion, DownloadVersion);
                     LoclConfiguration.Save();
                 }
-                var isServerExist = LoclConfiguration.ReadBoolean(clsConfigratuation.config_ApplicationSection, clsConfigratuation.config_DownloadUpdate, true);
+                var isDownloadUpdate = LoclConfiguration.ReadBoolean(clsConfigratuation.config_ApplicationSection, clsConfigratuation.config_DownloadUpdate, true);
                 string remoteFilePath = null;
                 switch (LoginMode)
                 {
@@ -180,7 +180,7 @@ namespace ClientChat.Core
                         break;
                 }
 
-                if (isServerExist && remoteFilePath!=null && remoteFilePath.Trim()!="")
+                if (isDownloadUpdate && remoteFilePath!=null && remoteFilePath.Trim()!="")
                 {
                     DownloadHelper downloadHelper=new DownloadHelper();
                     var result = downloadHelper.GetTextContent(remoteFilePath);
@@ -228,7 +228,7 @@ namespace ClientChat.Core
             }
             catch (Exception ex)
             {
-                CoreFrameworkLibrary.CoreFramework.DefaultLogger.Logger.WriteLog($"Method : {"CheckDownloadAvailableVersion"}\nError: {ex.Message}\n", LogType.Exception);
+                CoreFrameworkLibrary.CoreFramework.DefaultLogger.Logger.WriteLog($"Method : CheckDownloadAvailableVersion\nError: {ex.Message}\n", LogType.Exception);
                 if (isClosingToInstall)
                 {
                     // A file failed to install: the old files are put back from backup, the

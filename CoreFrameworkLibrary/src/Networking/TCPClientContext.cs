@@ -56,12 +56,12 @@ namespace CoreFrameworkLibrary.Networking
                 // idle and repeats every 1 s.
                 int keepinsize = sizeof(uint);
                 uint keepaliveon = 1;
-                uint keepalivefreq = 50000;
-                uint keepalivedelay = 1000;
+                uint keepalivetime = 50000;
+                uint keepaliveinterval = 1000;
                 byte[] keepaliveconfig = new byte[keepinsize * 3];
                 Array.Copy(BitConverter.GetBytes(keepaliveon), 0, keepaliveconfig, 0, keepinsize);
-                Array.Copy(BitConverter.GetBytes(keepalivefreq), 0, keepaliveconfig, keepinsize, keepinsize);
-                Array.Copy(BitConverter.GetBytes(keepalivedelay), 0, keepaliveconfig, keepinsize*2, keepinsize);
+                Array.Copy(BitConverter.GetBytes(keepalivetime), 0, keepaliveconfig, keepinsize, keepinsize);
+                Array.Copy(BitConverter.GetBytes(keepaliveinterval), 0, keepaliveconfig, keepinsize*2, keepinsize);
                 _client.Client.IOControl(IOControlCode.KeepAliveValues, keepaliveconfig, null);
 
                 if (OnConnect != null) OnConnect(this);
