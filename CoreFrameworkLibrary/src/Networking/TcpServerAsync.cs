@@ -276,29 +276,12 @@ namespace CoreFrameworkLibrary.Networking
             AsyncConnectionContext cc = (AsyncConnectionContext)e.UserToken;
             try
             {
-                if (e.SocketError != SocketError.Success)
+                // A failed receive and a peer that closed (0 bytes read) both end the connection;
+                // only a socket that is still sound is shut down before it is closed.
+                if (e.SocketError != SocketError.Success || e.BytesTransferred == 0)
                 {
                     f_ConnectedContexts.TryRemove(e.AcceptSocket, out _);
-                    if (f_OnDisconnect != null)
-                    {
-                        try
-                        {
-                            f_OnDisconnect(cc);
-                        }
-                        catch (Exception exc)
-                        {
-                            Logger.WriteLog(ToString() + ": Exception in OnDisconnect. " + exc.Message, LogType.Exception);
-                        }
-                    }
-                    e.AcceptSocket.Close();
-                    e.AcceptSocket = null;
-                    e.Dispose();
-                    return;
-                }
-                if (e.BytesTransferred == 0)
-                {
-                    f_ConnectedContexts.TryRemove(e.AcceptSocket, out _);
-                    e.AcceptSocket.Disconnect(false);
+                    if (e.SocketError == SocketError.Success) e.AcceptSocket.Disconnect(false);
                     if (f_OnDisconnect != null)
                     {
                         try
